@@ -1,0 +1,336 @@
+using System;
+using System.Collections.Concurrent;
+
+namespace RENVOTIX
+{
+  public partial class COctStream : ICloneable
+  {
+    private int m_dwSize;
+    private int m_dwPopIndex;
+    /// <summary>
+    /// Size is the byte count written; PopIndex serves as both the write cursor and the read
+    /// cursor.
+    /// </summary>
+    public int Size { get { return m_dwSize; } private set { m_dwSize = value; } }
+    public int PopIndex { get { return m_dwPopIndex; } set { m_dwPopIndex = value; } }
+    public byte[] Data { get; private set; }
+
+    public void Resize(int dwSize)
+    {
+      Reserve(dwSize);
+      Size = dwSize;
+    }
+
+    public void Reserve(int dwCapacity)
+    {
+      var xData = Data;
+      // Array.Resize also shrinks the buffer, so Reserve below the current length drops trailing
+      // bytes.
+      Array.Resize(ref xData, dwCapacity);
+      Data = xData;
+    }
+
+    public void Clear()
+    {
+      // Resize(0) leaves an empty array instead of keeping capacity.
+      Resize(0);
+      PopIndex = 0;
+    }
+
+    public void Swap(COctStream dst)
+    {
+      var iTempSize = Size;
+      var iTempPopIndex = PopIndex;
+      var xTempData = Data;
+
+      Size = dst.Size;
+      PopIndex = dst.PopIndex;
+      Data = dst.Data;
+
+      dst.Size = iTempSize;
+      dst.PopIndex = iTempPopIndex;
+      dst.Data = xTempData;
+    }
+
+    public COctStream Push(bool data)
+    {
+      Push((byte)(data ? 1 : 0));
+      return this;
+    }
+
+    public COctStream Push(byte data)
+    {
+      // Grows to the next multiple of 256 above Size. Example: Size 256 gives (256+1+255)/256*256
+      // = 512.
+      if ((Data.Length - PopIndex) < 1)
+        Reserve((Size + 1 + 255) / 256 * 256);
+
+      Data[PopIndex] = data;
+      PopIndex += 1;
+      // Size follows the cursor, so writing after a rewind truncates anything past it.
+      Size = PopIndex;
+
+      return this;
+    }
+
+    public COctStream Push(sbyte data)
+    {
+      Push((byte)data);
+      return this;
+    }
+
+    public COctStream Push(ushort data)
+    {
+      // The high byte goes first. Example: 0x1234 is written as 0x12 then 0x34.
+      sbyte data1 = (sbyte)(data >> 8 & 0xFF);
+      sbyte data2 = (sbyte)((data >> 0) & 0xFF);
+      Push(data1);
+      Push(data2);
+      return this;
+    }
+
+    public COctStream Push(short data)
+    {
+      Push((ushort)data);
+      return this;
+    }
+
+    public COctStream Push(uint data)
+    {
+      Push((byte)((data >> 24) & 0xFF));
+      Push((byte)((data >> 16) & 0xFF));
+      Push((byte)((data >> 8) & 0xFF));
+      Push((byte)((data >> 0) & 0xFF));
+      return this;
+    }
+
+    public COctStream Push(int data)
+    {
+      Push((uint)data);
+      return this;
+    }
+
+    public COctStream Push(ulong data)
+    {
+      Push((byte)(data >> 56));
+      Push((byte)((data >> 48) & 0xFF));
+      Push((byte)((data >> 40) & 0xFF));
+      Push((byte)((data >> 32) & 0xFF));
+      Push((byte)((data >> 24) & 0xFF));
+      Push((byte)((data >> 16) & 0xFF));
+      Push((byte)((data >> 8) & 0xFF));
+      Push((byte)((data >> 0) & 0xFF));
+      return this;
+    }
+
+    public COctStream Push(long data)
+    {
+      Push((ulong)data);
+      return this;
+    }
+
+    public COctStream Push(float data)
+    {
+      // Folding -0 into +0 means both zeros always encode as the same bytes.
+      if (data == 0) data = 0;
+      // Written in the machine's BitConverter order (little-endian on common targets), while Pop
+      // reads the bits back as a big-endian integer; the two only match when BitConverter and the
+      // read order agree.
+      Push(System.BitConverter.GetBytes(data));
+      return this;
+    }
+
+    public COctStream Push(double data)
+    {
+      if (data == 0) data = 0;
+      Push(System.BitConverter.GetBytes(data));
+      return this;
+    }
+
+    public COctStream Push(string data)
+    {
+      // Layout is a 4-byte big-endian byte count followed by UTF-8 bytes. Example: "ab" is 00 00
+      // 00 02 61 62. A null string throws here.
+      byte[] xBytes = System.Text.Encoding.UTF8.GetBytes(data);
+      int dwCount = xBytes.Length;
+      Push(dwCount);
+      Push(xBytes);
+      return this;
+    }
+
+    public COctStream Push(IOctData data)
+    {
+      data.Marshal(this);
+      return this;
+    }
+
+    public COctStream Push(COctStream data)
+    {
+      // Copies only the used bytes and writes no length prefix, yet Pop(COctStream) expects one.
+      Push(data.Data, 0, data.Size);
+      return this;
+    }
+
+    public COctStream Push<T>(ref T data)
+    {
+      COct<T>.m_oMarshal.Marshal(this, data);
+      return this;
+    }
+
+    public COctStream Pop(out bool data)
+    {
+      // Any nonzero byte reads back as true.
+      data = PopByte__() != 0;
+      return this;
+    }
+
+    public COctStream Pop(out byte data)
+    {
+      data = PopByte__();
+      return this;
+    }
+
+    public COctStream Pop(out sbyte data)
+    {
+      data = (sbyte)PopByte__();
+      return this;
+    }
+
+    public COctStream Pop(out ushort data)
+    {
+      var data1 = PopByte__();
+      var data2 = PopByte__();
+      data = (ushort)((data1 << 8) | (data2));
+      return this;
+    }
+
+    public COctStream Pop(out short data)
+    {
+      ushort temp;
+      Pop(out temp);
+      data = (short)temp;
+      return this;
+    }
+
+    public COctStream Pop(out uint data)
+    {
+      var data1 = PopByte__();
+      var data2 = PopByte__();
+      var data3 = PopByte__();
+      var data4 = PopByte__();
+      // Reassembles big-endian order: the first byte becomes the top 8 bits.
+      data = (uint)((((uint)data1) << 24) | (((uint)data2) << 16) | (((uint)data3) << 8) | (((uint)data4) << 0));
+      return this;
+    }
+
+    public COctStream Pop(out int data)
+    {
+      uint temp;
+      Pop(out temp);
+      data = (int)temp;
+      return this;
+    }
+
+    public COctStream Pop(out ulong data)
+    {
+      var data1 = PopByte__();
+      var data2 = PopByte__();
+      var data3 = PopByte__();
+      var data4 = PopByte__();
+      var data5 = PopByte__();
+      var data6 = PopByte__();
+      var data7 = PopByte__();
+      var data8 = PopByte__();
+      data = (((ulong)data1) << 56) | (((ulong)data2) << 48) | (((ulong)data3) << 40) | (((ulong)data4) << 32) |
+            (((ulong)data5) << 24) | (((ulong)data6) << 16) | (((ulong)data7) << 8) | (((ulong)data8) << 0);
+      return this;
+    }
+
+    public COctStream Pop(out long data)
+    {
+      ulong temp;
+      Pop(out temp);
+      data = (long)temp;
+      return this;
+    }
+
+    public COctStream Pop(out float data)
+    {
+      Pop(out uint dwBits);
+      // GetBytes uses machine order, so the bits land back in the same place as Push wrote them
+      // only when this matches the byte order used by Push.
+      var xTemp = System.BitConverter.GetBytes(dwBits);
+      data = System.BitConverter.ToSingle(xTemp, 0);
+      return this;
+    }
+
+    public COctStream Pop(out double data)
+    {
+      Pop(out ulong qwBits);
+      var xTemp = System.BitConverter.GetBytes(qwBits);
+      data = System.BitConverter.ToDouble(xTemp, 0);
+      return this;
+    }
+
+    public COctStream Pop(out string data)
+    {
+      int length;
+      Pop(out length);
+      // Validates the prefix against the unread bytes before allocating, so a negative or
+      // oversized length throws instead of reading past the data.
+      CheckPopLength__(length);
+      var t = Read(length);
+      data = System.Text.Encoding.UTF8.GetString(t, 0, length);
+      return this;
+    }
+
+    public COctStream Pop(IOctData data)
+    {
+      data.Unmarshal(this);
+      return this;
+    }
+
+    public COctStream Pop(COctStream data)
+    {
+      int length;
+      Pop(out length);
+      CheckPopLength__(length);
+      var t = Read(length);
+      data.Push(t);
+      return this;
+    }
+
+    private void CheckPopLength__(int length)
+    {
+      // Measures from PopIndex to Size, so it assumes reads happen after writes that set Size.
+      if (length < 0 || length > m_dwSize - m_dwPopIndex)
+        throw new IndexOutOfRangeException("length prefix exceeds remaining data");
+    }
+
+    public COctStream Pop<T>(ref T data)
+    {
+      COct<T>.m_oMarshal.Unmarshal(this, ref data);
+      return this;
+    }
+
+    public T PopNew<T>()
+    {
+      // Always the type default; nothing is read from the stream.
+      return default(T);
+    }
+
+    public object Clone()
+    {
+      COctStream stream = new COctStream();
+      CloneTo(stream);
+      return stream;
+    }
+
+    public void CloneTo(COctStream oDestination)
+    {
+      // Appends at the destination's cursor, so the destination should be empty to get an exact
+      // copy.
+      oDestination.Push(this);
+    }
+  }
+}
