@@ -73,6 +73,23 @@ namespace RENVOTIX
       return this;
     }
 
+    public COctStream Push(byte[] data)
+    {
+      return Push(data, 0, data.Length);
+    }
+
+    public COctStream Push(byte[] data, int dwOffset, int dwCount)
+    {
+      if ((Data.Length - PopIndex) < dwCount)
+        Reserve((PopIndex + dwCount + 255) / 256 * 256);
+
+      Array.Copy(data, dwOffset, Data, PopIndex, dwCount);
+      PopIndex += dwCount;
+      Size = PopIndex;
+
+      return this;
+    }
+
     public COctStream Push(sbyte data)
     {
       Push((byte)data);
@@ -160,7 +177,7 @@ namespace RENVOTIX
 
     public COctStream Push(IOctData data)
     {
-      data.Marshal(this);
+      data.MarshalTo(this);
       return this;
     }
 
@@ -286,7 +303,7 @@ namespace RENVOTIX
 
     public COctStream Pop(IOctData data)
     {
-      data.Unmarshal(this);
+      data.UnmarshalFrom(this);
       return this;
     }
 
@@ -305,6 +322,23 @@ namespace RENVOTIX
       // Measures from PopIndex to Size, so it assumes reads happen after writes that set Size.
       if (length < 0 || length > m_dwSize - m_dwPopIndex)
         throw new IndexOutOfRangeException("length prefix exceeds remaining data");
+    }
+
+    /// <summary>
+    /// Returns the next dwCount bytes and moves PopIndex past them; callers check the count first.
+    /// </summary>
+    public byte[] Read(int dwCount)
+    {
+      var xBytes = new byte[dwCount];
+      Array.Copy(Data, PopIndex, xBytes, 0, dwCount);
+      PopIndex += dwCount;
+      return xBytes;
+    }
+
+    private byte PopByte__()
+    {
+      CheckPopLength__(1);
+      return Data[PopIndex++];
     }
 
     public COctStream Pop<T>(ref T data)
@@ -332,5 +366,37 @@ namespace RENVOTIX
       // copy.
       oDestination.Push(this);
     }
+
+    /// <summary>
+    /// The face the primitive marshallers call: each has the layout of the matching Push/Pop, and a
+    /// size is an Int32.
+    /// </summary>
+    public COctStream WriteBool(bool data) { return Push(data); }
+    public COctStream WriteInt8(sbyte data) { return Push(data); }
+    public COctStream WriteUInt8(byte data) { return Push(data); }
+    public COctStream WriteInt16(short data) { return Push(data); }
+    public COctStream WriteUInt16(ushort data) { return Push(data); }
+    public COctStream WriteInt32(int data) { return Push(data); }
+    public COctStream WriteUInt32(uint data) { return Push(data); }
+    public COctStream WriteInt64(long data) { return Push(data); }
+    public COctStream WriteUInt64(ulong data) { return Push(data); }
+    public COctStream WriteFloat(float data) { return Push(data); }
+    public COctStream WriteDouble(double data) { return Push(data); }
+    public COctStream WriteString(string data) { return Push(data); }
+    public COctStream WriteSize(int data) { return Push(data); }
+
+    public bool ReadBool() { Pop(out bool data); return data; }
+    public sbyte ReadInt8() { Pop(out sbyte data); return data; }
+    public byte ReadUInt8() { Pop(out byte data); return data; }
+    public short ReadInt16() { Pop(out short data); return data; }
+    public ushort ReadUInt16() { Pop(out ushort data); return data; }
+    public int ReadInt32() { Pop(out int data); return data; }
+    public uint ReadUInt32() { Pop(out uint data); return data; }
+    public long ReadInt64() { Pop(out long data); return data; }
+    public ulong ReadUInt64() { Pop(out ulong data); return data; }
+    public float ReadFloat() { Pop(out float data); return data; }
+    public double ReadDouble() { Pop(out double data); return data; }
+    public string ReadString() { Pop(out string data); return data; }
+    public int ReadSize() { Pop(out int data); return data; }
   }
 }

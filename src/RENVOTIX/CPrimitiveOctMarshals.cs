@@ -187,6 +187,7 @@ namespace RENVOTIX
         void UnmarshalFrom(COctStream os);
         void Clear();
         void CloneTo(IOctData oDestination);
+        IOctData NewInstance();
     }
 
     /// <summary>
@@ -243,6 +244,8 @@ namespace RENVOTIX
     public partial class CKeyValuePairOctMarshal<TKey, TValue> : IOctMarshal<KeyValuePair<TKey, TValue>>
     {
         public EOctDataType DataType => EOctDataType.KeyValuePair;
+        private IOctMarshal<TKey> s_pKeyMarshal => COct<TKey>.m_oMarshal;
+        private IOctMarshal<TValue> s_pValueMarshal => COct<TValue>.m_oMarshal;
 
         public void Marshal(COctStream os, KeyValuePair<TKey, TValue> data)
         {
@@ -269,6 +272,9 @@ namespace RENVOTIX
     public partial class CDoubleKeyValueOctMarshal<TKey, TSubKey, TValue> : IOctMarshal<SDoubleKeyValue<TKey, TSubKey, TValue>>
     {
         public EOctDataType DataType => EOctDataType.DoubleKeyValue;
+        private IOctMarshal<TKey> s_pKeyMarshal => COct<TKey>.m_oMarshal;
+        private IOctMarshal<TSubKey> s_pSubKeyMarshal => COct<TSubKey>.m_oMarshal;
+        private IOctMarshal<TValue> s_pValueMarshal => COct<TValue>.m_oMarshal;
 
         public void Marshal(COctStream os, SDoubleKeyValue<TKey, TSubKey, TValue> data)
         {
@@ -372,6 +378,7 @@ namespace RENVOTIX
     public partial class CCollectionOctMarshal<TCol, T> : IOctMarshal<TCol> where TCol : ICollection<T>, new()
     {
         public EOctDataType DataType => EOctDataType.Collection;
+        private IOctMarshal<T> s_pDataMarshal => COct<T>.m_oMarshal;
 
         public static TCol New()
         {
