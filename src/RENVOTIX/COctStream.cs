@@ -15,6 +15,11 @@ namespace RENVOTIX
     public int PopIndex { get { return m_dwPopIndex; } set { m_dwPopIndex = value; } }
     public byte[] Data { get; private set; }
 
+    public COctStream()
+    {
+      Data = new byte[0];
+    }
+
     public void Resize(int dwSize)
     {
       Reserve(dwSize);
@@ -150,17 +155,15 @@ namespace RENVOTIX
     {
       // Folding -0 into +0 means both zeros always encode as the same bytes.
       if (data == 0) data = 0;
-      // Written in the machine's BitConverter order (little-endian on common targets), while Pop
-      // reads the bits back as a big-endian integer; the two only match when BitConverter and the
-      // read order agree.
-      Push(System.BitConverter.GetBytes(data));
+      // Written as its bits in a big-endian integer, the order Pop reads them back in.
+      Push(System.BitConverter.SingleToUInt32Bits(data));
       return this;
     }
 
     public COctStream Push(double data)
     {
       if (data == 0) data = 0;
-      Push(System.BitConverter.GetBytes(data));
+      Push(System.BitConverter.DoubleToUInt64Bits(data));
       return this;
     }
 
@@ -183,7 +186,8 @@ namespace RENVOTIX
 
     public COctStream Push(COctStream data)
     {
-      // Copies only the used bytes and writes no length prefix, yet Pop(COctStream) expects one.
+      // Copies only the used bytes, after the length prefix that Pop(COctStream) reads.
+      Push(data.Size);
       Push(data.Data, 0, data.Size);
       return this;
     }
@@ -274,8 +278,7 @@ namespace RENVOTIX
     public COctStream Pop(out float data)
     {
       Pop(out uint dwBits);
-      // GetBytes uses machine order, so the bits land back in the same place as Push wrote them
-      // only when this matches the byte order used by Push.
+      // GetBytes and ToSingle both use machine order, so the bits pass through unchanged.
       var xTemp = System.BitConverter.GetBytes(dwBits);
       data = System.BitConverter.ToSingle(xTemp, 0);
       return this;
@@ -364,7 +367,7 @@ namespace RENVOTIX
     {
       // Appends at the destination's cursor, so the destination should be empty to get an exact
       // copy.
-      oDestination.Push(this);
+      oDestination.Push(Data, 0, Size);
     }
 
     /// <summary>
