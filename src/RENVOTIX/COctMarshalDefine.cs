@@ -6,6 +6,13 @@ namespace RENVOTIX
   internal class CClassField<T_CLASS, T_TYPE> : IObjectField<T_CLASS>
   {
     readonly System.Func<T_CLASS, T_TYPE> m_cbGetter;
+    readonly System.Action<T_CLASS, T_TYPE> m_cbSetter;
+
+    public CClassField(System.Reflection.FieldInfo oField)
+    {
+      m_cbGetter = oObject => (T_TYPE)oField.GetValue(oObject);
+      m_cbSetter = (oObject, xData) => oField.SetValue(oObject, xData);
+    }
 
     public void MarshalTo(COctStream os, T_CLASS oObject)
     {
@@ -15,9 +22,10 @@ namespace RENVOTIX
 
     public void UnmarshalFrom(COctStream os, T_CLASS oObject)
     {
-      // The decoded value stays in a local and is not written back to the object.
-      T_TYPE xData = default;
+      // Starts from the current value, so an existing object or collection is refilled in place.
+      T_TYPE xData = m_cbGetter(oObject);
       COct<T_TYPE>.m_oMarshal.Unmarshal(os, ref xData);
+      m_cbSetter(oObject, xData);
     }
   }
 
@@ -29,6 +37,12 @@ namespace RENVOTIX
     readonly System.Func<T_CLASS, T_TYPE> m_cbGetter;
     readonly System.Action<T_CLASS, T_TYPE> m_cbSetter;
 
+    public CStructField(System.Reflection.FieldInfo oField)
+    {
+      m_cbGetter = oObject => (T_TYPE)oField.GetValue(oObject);
+      m_cbSetter = (oObject, xData) => oField.SetValue(oObject, xData);
+    }
+
     public void MarshalTo(COctStream os, T_CLASS oObject)
     {
       var oTemp = m_cbGetter(oObject);
@@ -37,9 +51,9 @@ namespace RENVOTIX
 
     public void UnmarshalFrom(COctStream os, T_CLASS oObject)
     {
-      // As in CClassField, the decoded value is not written back to the object.
       T_TYPE xData = default;
       COct<T_TYPE>.m_oMarshal.Unmarshal(os, ref xData);
+      m_cbSetter(oObject, xData);
     }
   }
 }

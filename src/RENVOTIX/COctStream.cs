@@ -352,8 +352,9 @@ namespace RENVOTIX
 
     public T PopNew<T>()
     {
-      // Always the type default; nothing is read from the stream.
-      return default(T);
+      T data = default(T);
+      Pop(ref data);
+      return data;
     }
 
     public object Clone()

@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
 
 namespace RENVOTIX
 {
@@ -440,6 +442,20 @@ namespace RENVOTIX
         private readonly IObjectField<T>[] m_oFields;
 
         public EOctDataType DataType => EOctDataType.Object;
+
+        /// <summary>
+        /// One accessor per public instance field, in declaration order: CStructField for a value
+        /// type, CClassField for a reference type.
+        /// </summary>
+        public CObjectOctMarshal()
+        {
+            m_oFields = typeof(T).GetFields(BindingFlags.Public | BindingFlags.Instance)
+                .OrderBy(oField => oField.MetadataToken)
+                .Select(oField => (IObjectField<T>)Activator.CreateInstance(
+                    (oField.FieldType.IsValueType ? typeof(CStructField<,>) : typeof(CClassField<,>))
+                        .MakeGenericType(typeof(T), oField.FieldType), oField))
+                .ToArray();
+        }
 
         public static T New()
         {
