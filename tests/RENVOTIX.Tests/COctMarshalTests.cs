@@ -101,23 +101,7 @@ namespace RENVOTIX.Tests
         }
 
         [Fact]
-        public void PopIntoExistingCollectionClearsItFirst()
-        {
-            var values = new List<int> { 1, 2 };
-            var os = new COctStream();
-            os.Push(ref values);
-            os.PopIndex = 0;
-
-            var target = new List<int> { 9, 9, 9 };
-            var same = target;
-            os.Pop(ref target);
-
-            Assert.Same(same, target);
-            Assert.Equal(new[] { 1, 2 }, target);
-        }
-
-        [Fact]
-        public void PlainClassFieldsRefillExistingValues()
+        public void PopIntoExistingClassRefillsItsCollectionAfterClearingIt()
         {
             var plain = new CPlain { Number = 1, Text = "t", Values = new List<int> { 3 } };
             var os = new COctStream();
