@@ -6,12 +6,18 @@ namespace RENVOTIX
   internal class CClassField<T_CLASS, T_TYPE> : IObjectField<T_CLASS>
   {
     readonly System.Func<T_CLASS, T_TYPE> m_cbGetter;
-    readonly System.Action<T_CLASS, T_TYPE> m_cbSetter;
+    readonly System.Func<T_CLASS, T_TYPE, T_CLASS> m_cbSetter;
 
     public CClassField(System.Reflection.FieldInfo oField)
     {
       m_cbGetter = oObject => (T_TYPE)oField.GetValue(oObject);
-      m_cbSetter = (oObject, xData) => oField.SetValue(oObject, xData);
+      // Sets the field on one boxed copy and returns it, so a struct keeps the value too.
+      m_cbSetter = (oObject, xData) =>
+      {
+        object oBoxed = oObject;
+        oField.SetValue(oBoxed, xData);
+        return (T_CLASS)oBoxed;
+      };
     }
 
     public void MarshalTo(COctStream os, T_CLASS oObject)
@@ -20,12 +26,12 @@ namespace RENVOTIX
       COct<T_TYPE>.m_oMarshal.Marshal(os, oTemp);
     }
 
-    public void UnmarshalFrom(COctStream os, T_CLASS oObject)
+    public void UnmarshalFrom(COctStream os, ref T_CLASS oObject)
     {
       // Starts from the current value, so an existing object or collection is refilled in place.
       T_TYPE xData = m_cbGetter(oObject);
       COct<T_TYPE>.m_oMarshal.Unmarshal(os, ref xData);
-      m_cbSetter(oObject, xData);
+      oObject = m_cbSetter(oObject, xData);
     }
   }
 
@@ -35,12 +41,18 @@ namespace RENVOTIX
   internal class CStructField<T_CLASS, T_TYPE> : IObjectField<T_CLASS>
   {
     readonly System.Func<T_CLASS, T_TYPE> m_cbGetter;
-    readonly System.Action<T_CLASS, T_TYPE> m_cbSetter;
+    readonly System.Func<T_CLASS, T_TYPE, T_CLASS> m_cbSetter;
 
     public CStructField(System.Reflection.FieldInfo oField)
     {
       m_cbGetter = oObject => (T_TYPE)oField.GetValue(oObject);
-      m_cbSetter = (oObject, xData) => oField.SetValue(oObject, xData);
+      // Sets the field on one boxed copy and returns it, so a struct keeps the value too.
+      m_cbSetter = (oObject, xData) =>
+      {
+        object oBoxed = oObject;
+        oField.SetValue(oBoxed, xData);
+        return (T_CLASS)oBoxed;
+      };
     }
 
     public void MarshalTo(COctStream os, T_CLASS oObject)
@@ -49,11 +61,11 @@ namespace RENVOTIX
       COct<T_TYPE>.m_oMarshal.Marshal(os, oTemp);
     }
 
-    public void UnmarshalFrom(COctStream os, T_CLASS oObject)
+    public void UnmarshalFrom(COctStream os, ref T_CLASS oObject)
     {
       T_TYPE xData = default;
       COct<T_TYPE>.m_oMarshal.Unmarshal(os, ref xData);
-      m_cbSetter(oObject, xData);
+      oObject = m_cbSetter(oObject, xData);
     }
   }
 }

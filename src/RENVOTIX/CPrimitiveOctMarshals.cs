@@ -430,7 +430,7 @@ namespace RENVOTIX
     interface IObjectField<T_CLASS>
     {
         void MarshalTo(COctStream os, T_CLASS oObject);
-        void UnmarshalFrom(COctStream os, T_CLASS oObject);
+        void UnmarshalFrom(COctStream os, ref T_CLASS oObject);
     }
     
     /// <summary>
@@ -470,12 +470,11 @@ namespace RENVOTIX
 
         public void Unmarshal(COctStream os, ref T data)
         {
-            // For a value-type T, data is never null, and each field writes into the boxed copy
-            // passed to UnmarshalFrom.
+            // For a value-type T, data is never null, and each field is written back into data.
             if (data == null) data = New();
 
             foreach (var i in this.m_oFields)
-                i.UnmarshalFrom(os, data);
+                i.UnmarshalFrom(os, ref data);
         }
     }
 }

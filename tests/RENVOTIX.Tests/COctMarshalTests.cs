@@ -33,6 +33,12 @@ namespace RENVOTIX.Tests
         public EColor Color;
     }
 
+    public struct SPoint
+    {
+        public int X;
+        public string Label;
+    }
+
     public class COctMarshalTests
     {
         [Fact]
@@ -67,12 +73,13 @@ namespace RENVOTIX.Tests
             var pair = new KeyValuePair<int, string>(3, "three");
             var triple = new SDoubleKeyValue<int, string, double>(4, "sub", 0.5);
             var plain = new CPlain { Number = -9, Text = "plain", Values = new List<int> { 5, 6 }, Color = EColor.Red };
+            var point = new SPoint { X = 3, Label = "p" };
             var text = "text";
             var number = 12L;
 
             var os = new COctStream();
             os.Push(ref color).Push(ref items).Push(ref map).Push(ref pair).Push(ref triple).Push(ref plain)
-              .Push(ref text).Push(ref number);
+              .Push(ref point).Push(ref text).Push(ref number);
             os.PopIndex = 0;
 
             Assert.Equal(EColor.Blue, os.PopNew<EColor>());
@@ -84,6 +91,7 @@ namespace RENVOTIX.Tests
             var readPlain = os.PopNew<CPlain>();
             Assert.Equal((-9, "plain", EColor.Red), (readPlain.Number, readPlain.Text, readPlain.Color));
             Assert.Equal(new[] { 5, 6 }, readPlain.Values);
+            Assert.Equal(point, os.PopNew<SPoint>());
             Assert.Equal("text", os.PopNew<string>());
             Assert.Equal(12L, os.PopNew<long>());
             Assert.Equal(os.Size, os.PopIndex);
