@@ -18,10 +18,13 @@ namespace RENVOTIX
     {
       // The reflected clone method is cached per T once the first non-null IOctData value is seen;
       // until then, values fall back to Clone and are returned unchanged.
+      // A T that is not itself IOctData, such as object, cannot fill CloneOct's T, so its IOctData
+      // values are cloned as IOctData each time.
       if (COctCloner<T>.CloneFunc == null)
       {
         if ((from is IOctData) == true)
         {
+          if (!typeof(IOctData).IsAssignableFrom(typeof(T))) { return (T)CloneOct((IOctData)from); }
           COctCloner<T>.CloneFunc =
             typeof(COctCloneHelper).GetMethod(nameof(CloneOct)).MakeGenericMethod(typeof(T));
         }

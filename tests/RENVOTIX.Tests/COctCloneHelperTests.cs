@@ -28,6 +28,12 @@ namespace RENVOTIX.Tests
             Assert.NotSame(items[0], pair.Value);
             Assert.Equal(1, pair.Value.Id);
 
+            var objects = new List<object> { items[0], "s" };
+            var objectCopy = (List<object>)COctCloneHelper.CloneCollection(objects);
+            Assert.NotSame(items[0], objectCopy[0]);
+            Assert.Equal(1, ((CItem)objectCopy[0]).Id);
+            Assert.Same(objects[1], objectCopy[1]);
+
             var into = new CItem();
             COctCloneHelper.CloneToOct(items[2], into);
             Assert.Equal((2, "b"), (into.Id, into.Name));
