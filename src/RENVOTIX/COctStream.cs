@@ -104,10 +104,8 @@ namespace RENVOTIX
     public COctStream Push(ushort data)
     {
       // The high byte goes first. Example: 0x1234 is written as 0x12 then 0x34.
-      sbyte data1 = (sbyte)(data >> 8 & 0xFF);
-      sbyte data2 = (sbyte)((data >> 0) & 0xFF);
-      Push(data1);
-      Push(data2);
+      Push((byte)((data >> 8) & 0xFF));
+      Push((byte)((data >> 0) & 0xFF));
       return this;
     }
 
@@ -240,7 +238,7 @@ namespace RENVOTIX
       var data3 = PopByte__();
       var data4 = PopByte__();
       // Reassembles big-endian order: the first byte becomes the top 8 bits.
-      data = (uint)((((uint)data1) << 24) | (((uint)data2) << 16) | (((uint)data3) << 8) | (((uint)data4) << 0));
+      data = (((uint)data1) << 24) | (((uint)data2) << 16) | (((uint)data3) << 8) | (((uint)data4) << 0);
       return this;
     }
 
