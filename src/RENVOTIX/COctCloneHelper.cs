@@ -22,7 +22,7 @@ namespace RENVOTIX
       // values are cloned as IOctData each time.
       if (COctCloner<T>.CloneFunc == null)
       {
-        if ((from is IOctData) == true)
+        if (from is IOctData)
         {
           if (!typeof(IOctData).IsAssignableFrom(typeof(T))) { return (T)CloneOct((IOctData)from); }
           COctCloner<T>.CloneFunc =
