@@ -348,11 +348,11 @@ namespace RENVOTIX
             }
             else
             {
-                // If T has no public parameterless constructor, initobj is null and Expression.New
+                // With no public parameterless constructor, oConstructor is null and Expression.New
                 // throws, which fails the type initializer for this T.
-                var initobj = typeof(T).GetConstructor(new Type[] { });
+                var oConstructor = typeof(T).GetConstructor(new Type[] { });
                 m_cbNewMethod = System.Linq.Expressions.Expression.Lambda<Func<T>>(
-                    System.Linq.Expressions.Expression.New(initobj)).Compile();
+                    System.Linq.Expressions.Expression.New(oConstructor)).Compile();
             }
         }
 
